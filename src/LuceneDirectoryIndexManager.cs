@@ -90,23 +90,23 @@ namespace Welririx.Core.IndexSearch
 
         private void CreateIndex()
         {
-            // The true argument recreates the index, so each build replaces all existing documents
-            // rather than adding to them.
-            using( var w = new IndexWriter( _directory, _analyzer, true, IndexWriter.MaxFieldLength.UNLIMITED ) )
+            // OpenMode.CREATE recreates the index, so each build replaces all existing documents
+            // rather than adding to them. The log merge policy takes MaxMergeDocs and MergeFactor.
+            using( var w = new IndexWriter( _directory, new IndexWriterConfig( LuceneVersion.LUCENE_CURRENT, _analyzer ) { OpenMode = OpenMode.CREATE, MergePolicy = new LogByteSizeMergePolicy() } ) )
             {
                 if( _maxBufferedDocs.HasValue )
                 {
-                    w.SetMaxBufferedDocs( _maxBufferedDocs.Value );
+                    w.Config.MaxBufferedDocs = _maxBufferedDocs.Value;
                 }
 
                 if( _maxMergeDocs.HasValue )
                 {
-                    w.MaxMergeDocs = _maxMergeDocs.Value;
+                    ( ( LogMergePolicy )w.Config.MergePolicy ).MaxMergeDocs = _maxMergeDocs.Value;
                 }
 
                 if( _mergeFactor.HasValue )
                 {
-                    w.MergeFactor = _mergeFactor.Value;
+                    ( ( LogMergePolicy )w.Config.MergePolicy ).MergeFactor = _mergeFactor.Value;
                 }
                 SearchDocuments documents = null;
                 var next = true;
@@ -125,7 +125,7 @@ namespace Welririx.Core.IndexSearch
                     }
                 }
 
-                w.Optimize();
+                w.ForceMerge( 1 );
                 w.Commit();
             }
             // The searcher is refreshed only after the commit, so it never sees a partly written
@@ -157,7 +157,7 @@ namespace Welririx.Core.IndexSearch
             {
                 return _directory.ListAll() != null && _directory.ListAll().Length > 0;
             }
-            catch( NoSuchDirectoryException )
+            catch( DirectoryNotFoundException )
             {
                 return false;
             }

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Lucene.Net.Analysis;
 using Lucene.Net.Search;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Store;
 using Lucene.Net.Util;
 using Lucene.Net.Documents;
+using Lucene.Net.Index;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
 
 namespace Welririx.Core.IndexSearch {
@@ -117,9 +118,9 @@ namespace Welririx.Core.IndexSearch {
 				}
 			}
 
-            // An empty default field means every term must name its field, which
-            // GetSingleTermQuery always does.
-            _queryParser = new QueryParser(Lucene.Net.Util.Version.LUCENE_CURRENT, string.Empty, _analyzer);
+            // An empty default field means every term must name its field, which the template
+            // does before each placeholder, as in "LastName:{LastName}*".
+            _queryParser = new QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_CURRENT, string.Empty, _analyzer);
 		}
 		#endregion
 
@@ -132,10 +133,10 @@ namespace Welririx.Core.IndexSearch {
 			// The first Search will open the directory directly.
 			if (_search != null) {
 				var currentReader = _search.IndexReader;
-				var newReader = currentReader.Reopen();
+				var newReader = DirectoryReader.OpenIfChanged((DirectoryReader)currentReader);
 				// The searcher is rebuilt over the reopened reader so later searches see index
-				// changes made since it was opened.
-				_search = new IndexSearcher(newReader);
+				// changes made since it was opened. OpenIfChanged gives null when nothing changed.
+				_search = new IndexSearcher(newReader ?? currentReader);
 			}
 		}
 
@@ -153,7 +154,7 @@ namespace Welririx.Core.IndexSearch {
                 // The searcher opens lazily and read-only on first use. A missing index therefore
                 // surfaces here as an exception, which is logged and rethrown.
                 if (_search == null)
-                    _search = new IndexSearcher(_location, true);
+                    _search = new IndexSearcher(DirectoryReader.Open(_location));
 
 				// The passes run in order of precision: proximity (phrases kept whole), then
 				// exact, then two fuzzy passes. Each pass is skipped once _maxResults documents
@@ -225,7 +226,7 @@ namespace Welririx.Core.IndexSearch {
 			var docs = searcher.Search(qry, size);
 			if (docs.TotalHits > 0) {
 				//The field names are taken from the top search item.
-				var fields = searcher.Doc(docs.ScoreDocs[0].Doc).GetFields().Select(x => x.Name);
+				var fields = searcher.Doc(docs.ScoreDocs[0].Doc).Fields.Select(x => x.Name);
 				foreach (var scoreDoc in docs.ScoreDocs) {
 					var doc = this.GetSearchDocument(searcher.Doc(scoreDoc.Doc), fields);
 					doc.IsFuzzyResult = isFuzzySearch;
@@ -266,9 +267,9 @@ namespace Welririx.Core.IndexSearch {
 			if (string.IsNullOrEmpty(modifier) || value.Contains(" ")) {
 				value = "\"" + value + "\"";
 			}
-			//Create the term with the value and the modifier
-			//(ex. CurrentAddress:\"MAIN*\"
-			return (term + ":" + value + modifier);
+			//Create the term with the value and the modifier; the template names the field
+			//(ex. CurrentAddress:{CurrentAddress}* gives CurrentAddress:MAIN*)
+			return (value + modifier);
 		}
 
 		/// <summary>
@@ -298,7 +299,7 @@ namespace Welririx.Core.IndexSearch {
 				if (replaceWildcardModifier && !lastTermReplaced) {
 					//If it is a replaced case, the last term keeps the original modifier
 					//(ex) Searching (INSPECTOR: ABC DEF) would have input values of (ABC, DEF)
-					//and would create the query (INSPECTOR:ABC~ AND INSPECTOR:DEF*)
+					//and would create the query INSPECTOR:(ABC~ AND DEF*)
 					if (index == values.Length - 1) {
 						currentModifier = modifier;
 					} else {

@@ -126,7 +126,7 @@ namespace Welririx.Core.IndexSearch {
 				}
 				ServerApplication.LogEntry("AutoComplete", new Result(-1, ResultSeverity.SeverityFatal, "Manager was null."));
 				throw new NullReferenceException("No index manager has been found for the provided search.");
-			} catch (FileNotFoundException) {
+			} catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException) {
 				return new SearchDocuments() { IsCompleteList = true, TotalMatches = 0 };
 			} catch (ManagerLockedException) {
 				return new SearchDocuments() { IsCompleteList = true, TotalMatches = 0 };
