@@ -106,7 +106,7 @@ namespace Welririx.Core.IndexSearch
                         foreach( IAccessItem item in list )
                         {
                             // The shared dictionary is overwritten on every pass, so the recursive
-                            // call sees the current candidate. The value stays set after the loop
+                            // call sees the current candidate. The value is removed after the loop
                             // ends.
                             variables[name] = item.AccessName;
                             documents.AddRange( GetAccessDoc( accessPath, variables, index, parentGroupKey ) );
@@ -121,6 +121,8 @@ namespace Welririx.Core.IndexSearch
                         }
                     }
 
+                    // A later candidate of an earlier level must enumerate this level again.
+                    variables.Remove( name );
                     return documents;
                 }
             }

@@ -42,5 +42,15 @@ namespace Welririx.Core.IndexSearch.Tests
             Assert.Equal( "1", found.Entries["UserKey"].Trim() );
             Assert.Empty( Find( service, "Sites/North/Sales", 2 ).Documents );
         }
+
+        [Fact]
+        public void Every_site_gives_a_document_for_each_of_its_own_departments()
+        {
+            var service = Build();
+
+            Assert.Single( Find( service, "Sites/South/Support", 2 ).Documents );
+            Assert.Single( Find( service, "Sites/South/Stock", 2 ).Documents );
+            Assert.Empty( Find( service, "Sites/South/Sales", 2 ).Documents );
+        }
     }
 }
