@@ -92,7 +92,7 @@ namespace Welririx.Core.IndexSearch
         {
             // OpenMode.CREATE recreates the index, so each build replaces all existing documents
             // rather than adding to them. The log merge policy takes MaxMergeDocs and MergeFactor.
-            using( var w = new IndexWriter( _directory, new IndexWriterConfig( LuceneVersion.LUCENE_CURRENT, _analyzer ) { OpenMode = OpenMode.CREATE, MergePolicy = new LogByteSizeMergePolicy() } ) )
+            using( var w = new IndexWriter( _directory, new IndexWriterConfig( LuceneVersion.LUCENE_48, _analyzer ) { OpenMode = OpenMode.CREATE, MergePolicy = new LogByteSizeMergePolicy() } ) )
             {
                 if( _maxBufferedDocs.HasValue )
                 {

@@ -120,7 +120,7 @@ namespace Welririx.Core.IndexSearch {
 
             // An empty default field means every term must name its field, which the template
             // does before each placeholder, as in "LastName:{LastName}*".
-            _queryParser = new QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_CURRENT, string.Empty, _analyzer);
+            _queryParser = new QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48, string.Empty, _analyzer);
 		}
 		#endregion
 

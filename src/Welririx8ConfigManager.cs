@@ -118,7 +118,7 @@ namespace Welririx.Core.IndexSearch
         public Analyzer GetAnalyzer( string type )
         {
             var t = Type.GetType( type );
-            return Activator.CreateInstance( t, new object[] { Lucene.Net.Util.LuceneVersion.LUCENE_CURRENT } ) as Analyzer;
+            return Activator.CreateInstance( t, new object[] { Lucene.Net.Util.LuceneVersion.LUCENE_48 } ) as Analyzer;
         }
     }
 }
