@@ -134,33 +134,46 @@ namespace Welririx.Core.AccessControl
         }
     }
 
-    internal class AccessGroupCollection : IAccessGroupCollection
+    /// <summary>What the access collections share: their provider, their limit and their list.</summary>
+    internal abstract class AccessCollection<T> : IEnumerable<T>
     {
-        private readonly CDBProvider _provider;
+        protected readonly CDBProvider _provider;
 
-        private List<IAccessGroup> _groups = new List<IAccessGroup>();
+        private List<T> _list = new List<T>();
 
-        public AccessGroupCollection( CDBProvider provider )
+        protected AccessCollection( CDBProvider provider )
         {
             _provider = provider;
         }
 
         public int MaxRecords { get; set; }
 
-        public Result Load()
+        protected Result Fill( IEnumerable<T> loaded )
         {
-            _groups = AccessGroup.ReadAll( _provider ).Take( MaxRecords > 0 ? MaxRecords : int.MaxValue ).ToList();
+            _list = loaded.Take( MaxRecords > 0 ? MaxRecords : int.MaxValue ).ToList();
             return Result.Success;
         }
 
-        public IEnumerator<IAccessGroup> GetEnumerator()
+        public IEnumerator<T> GetEnumerator()
         {
-            return _groups.GetEnumerator();
+            return _list.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
+        }
+    }
+
+    internal class AccessGroupCollection : AccessCollection<IAccessGroup>, IAccessGroupCollection
+    {
+        public AccessGroupCollection( CDBProvider provider ) : base( provider )
+        {
+        }
+
+        public Result Load()
+        {
+            return Fill( AccessGroup.ReadAll( _provider ) );
         }
     }
 
@@ -202,35 +215,17 @@ namespace Welririx.Core.AccessControl
         }
     }
 
-    internal class AccessItemCollection : IAccessItemCollection
+    internal class AccessItemCollection : AccessCollection<IAccessItem>, IAccessItemCollection
     {
-        private readonly CDBProvider _provider;
-
-        private List<IAccessItem> _items = new List<IAccessItem>();
-
-        public AccessItemCollection( CDBProvider provider )
+        public AccessItemCollection( CDBProvider provider ) : base( provider )
         {
-            _provider = provider;
         }
-
-        public int MaxRecords { get; set; }
 
         public ComponentBatchFlags BatchFlags { get; set; }
 
         public Result Load( Func<IAccessItem, bool> predicate )
         {
-            _items = AccessItem.ReadAll( _provider ).Where( predicate ).Take( MaxRecords > 0 ? MaxRecords : int.MaxValue ).ToList();
-            return Result.Success;
-        }
-
-        public IEnumerator<IAccessItem> GetEnumerator()
-        {
-            return _items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
+            return Fill( AccessItem.ReadAll( _provider ).Where( predicate ) );
         }
     }
 }

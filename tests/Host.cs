@@ -20,12 +20,27 @@ namespace Welririx.Core.IndexSearch.Tests
     {
         public const string Provider = "Tests";
 
+        public const string CaseInsensitive = "Welririx.Core.IndexSearch.CaseInsensitiveWhitespaceAnalyzer, Welririx.Core.IndexSearch";
+
+        public const string Whitespace = "Lucene.Net.Analysis.Core.WhitespaceAnalyzer, Lucene.Net.Analysis.Common";
+
+        public const string AccessBuilder = "Welririx.Core.IndexSearch.AccessControlIndexBuilder, Welririx.Core.IndexSearch";
+
         public const string AccessItemNode = "<Component Id='Welririx.Core.AccessItem' Query='AccessPath:{AccessPath} AND UserKey:{UserKey}' MaxResults='1'"
-            + " BuilderType='Welririx.Core.IndexSearch.AccessControlIndexBuilder, Welririx.Core.IndexSearch'"
-            + " SearchAnalyzer='Lucene.Net.Analysis.Core.WhitespaceAnalyzer, Lucene.Net.Analysis.Common'"
-            + " IndexAnalyzer='Lucene.Net.Analysis.Core.WhitespaceAnalyzer, Lucene.Net.Analysis.Common' />";
+            + " BuilderType='" + AccessBuilder + "' SearchAnalyzer='" + Whitespace + "' IndexAnalyzer='" + Whitespace + "' />";
+
+        /// <summary>A component index whose access filter path reaches the access item index.</summary>
+        public const string Contact = "<Component Id='Contact' Query='Name:{Name}*' MaxResults='1'"
+            + " BuilderType='Welririx.Core.IndexSearch.LuceneIndexBuilder, Welririx.Core.IndexSearch' SearchAnalyzer='" + CaseInsensitive + "' IndexAnalyzer='" + CaseInsensitive + "'>"
+            + "<Index>Name</Index><Filters><ExpiredFilter ExpiredDate='ExpiryDate' EffectiveDate='EffectiveDate' />"
+            + "<AccessFilters><Path>Sites/{Site}/{Dept}</Path></AccessFilters></Filters></Component>";
 
         private static readonly string _connectionString = CreateDatabase();
+
+        private static string _provider;
+
+        /// <summary>The folder of the last configuration written.</summary>
+        public static string Folder { get; private set; }
 
         private static string CreateDatabase()
         {
@@ -54,12 +69,16 @@ namespace Welririx.Core.IndexSearch.Tests
             }
         }
 
-        /// <summary>Starts the host on the tests' database with no rows but the given user's.</summary>
-        public static void Start( int userKey = 1, string userName = "alice" )
+        /// <summary>
+        /// Starts the host on the tests' database with no rows but alice's and the root group's.
+        /// A provider of another name keeps its own connection, for builds that go on after the test.
+        /// </summary>
+        public static void Start( string provider = Provider )
         {
-            ServerApplication.Initialize( Provider, _connectionString );
+            _provider = provider;
+            ServerApplication.Initialize( provider, _connectionString );
             Execute( _connectionString, "TRUNCATE core_accesscontrol.users, core_accesscontrol.accessgroups, core_accesscontrol.accessitems, core_accesscontrol.rolerights, core_accesscontrol.roleusers" );
-            Insert( "users", userKey, userName );
+            Insert( "users", 1, "alice" );
             Insert( "accessgroups", 999, "Root", 0 );
         }
 
@@ -68,6 +87,24 @@ namespace Welririx.Core.IndexSearch.Tests
         {
             var parameters = string.Join( ", ", values.Select( ( value, index ) => "$" + ( index + 1 ) ) );
             Execute( _connectionString, "INSERT INTO core_accesscontrol." + table + " VALUES (" + parameters + ")", values );
+        }
+
+        /// <summary>
+        /// Writes bob and the groups Sites, Sites/North and Sites/South with their items: North
+        /// holds Sales (alice and bob), Support and Customer Care (alice); South holds Sales and
+        /// Stock (bob).
+        /// </summary>
+        public static void Sites()
+        {
+            Insert( "users", 2, "bob" );
+            Insert( "accessgroups", 1000, "Sites", 999 );
+            Insert( "accessgroups", 1001, "North", 1000 );
+            Insert( "accessgroups", 1002, "South", 1000 );
+            Item( 2, "Sales", 1001, 1, 2 );
+            Item( 3, "Support", 1001, 1 );
+            Item( 4, "Sales", 1002, 2 );
+            Item( 5, "Stock", 1002, 2 );
+            Item( 6, "Customer Care", 1001, 1 );
         }
 
         /// <summary>Writes an access item in the group, and a role of its own that grants it to the users.</summary>
@@ -82,21 +119,32 @@ namespace Welririx.Core.IndexSearch.Tests
         }
 
         /// <summary>
-        /// Writes the configuration with the given Component elements into a new folder, whose
-        /// "indexes" subfolder holds the indexes, and creates the config manager for the user.
+        /// Writes the configuration with the given Component elements into a new Folder, which is
+        /// the base path of a relative IndexFolder, and creates the config manager for alice.
         /// </summary>
-        public static Welririx8ConfigManager ConfigManager( string components, string behavior = "Create", string userName = "alice" )
+        public static Welririx8ConfigManager ConfigManager( string components, string behavior = "Create", string indexFolder = "indexes" )
+        {
+            Folder = NewFolder();
+            var file = Path.Combine( Folder, "autocomplete.xml" );
+            File.WriteAllText( file, "<AutoComplete Behavior='" + behavior + "' IndexFolder='" + indexFolder + "'><Components>" + components + "</Components></AutoComplete>" );
+            CDBProvider provider;
+            ServerApplication.GetProvider( _provider, out provider ).Assert();
+            IAccessUser user;
+            ServerApplication.NewUserComponent( provider, out user ).Assert();
+            user.UserName = "alice";
+            return new Welririx8ConfigManager( Folder, new AutoCompleteConfig( file ), user );
+        }
+
+        public static string NewFolder()
         {
             var folder = Path.Combine( Path.GetTempPath(), "welririx-tests", Guid.NewGuid().ToString( "N" ) );
             Directory.CreateDirectory( folder );
-            var file = Path.Combine( folder, "autocomplete.xml" );
-            File.WriteAllText( file, "<AutoComplete Behavior='" + behavior + "' IndexFolder='indexes'><Components>" + components + "</Components></AutoComplete>" );
-            CDBProvider provider;
-            ServerApplication.GetProvider( Provider, out provider ).Assert();
-            IAccessUser user;
-            ServerApplication.NewUserComponent( provider, out user ).Assert();
-            user.UserName = userName;
-            return new Welririx8ConfigManager( folder, new AutoCompleteConfig( file ), user );
+            return folder;
+        }
+
+        public static SearchService Service( Welririx8ConfigManager manager )
+        {
+            return new SearchService( manager, manager.GetEnabledIndexNodes(), manager.GetBehavior() );
         }
 
         public static SearchCriteria Criteria( string moniker, params string[] values )
