@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Threading;
 using Npgsql;
 
 namespace Welririx.Core.Data
@@ -13,23 +14,28 @@ namespace Welririx.Core.Data
         PostgreSQL
     }
 
-    /// <summary>A named database with one connection that callers open and close.</summary>
+    /// <summary>
+    /// A named database with a connection that callers open and close. Each thread has a
+    /// connection of its own, so that indexes built at once on timer threads share none.
+    /// </summary>
     public class CDBProvider
     {
         private readonly string _connectionString;
+
+        private readonly ThreadLocal<NpgsqlConnection> _connection;
 
         public CDBProvider( string name, string connectionString )
         {
             Name = name;
             _connectionString = connectionString;
-            Connection = new NpgsqlConnection( connectionString );
+            _connection = new ThreadLocal<NpgsqlConnection>( () => new NpgsqlConnection( connectionString ) );
         }
 
         public string Name { get; private set; }
 
         public ProviderType DBProviderType { get { return ProviderType.PostgreSQL; } }
 
-        public NpgsqlConnection Connection { get; private set; }
+        public NpgsqlConnection Connection { get { return _connection.Value; } }
 
         public void OpenConnection()
         {

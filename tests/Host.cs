@@ -37,8 +37,6 @@ namespace Welririx.Core.IndexSearch.Tests
 
         private static readonly string _connectionString = CreateDatabase();
 
-        private static string _provider;
-
         /// <summary>The folder of the last configuration written.</summary>
         public static string Folder { get; private set; }
 
@@ -69,14 +67,10 @@ namespace Welririx.Core.IndexSearch.Tests
             }
         }
 
-        /// <summary>
-        /// Starts the host on the tests' database with no rows but alice's and the root group's.
-        /// A provider of another name keeps its own connection, for builds that go on after the test.
-        /// </summary>
-        public static void Start( string provider = Provider )
+        /// <summary>Starts the host on the tests' database with no rows but alice's and the root group's.</summary>
+        public static void Start()
         {
-            _provider = provider;
-            ServerApplication.Initialize( provider, _connectionString );
+            ServerApplication.Initialize( Provider, _connectionString );
             Execute( _connectionString, "TRUNCATE core_accesscontrol.users, core_accesscontrol.accessgroups, core_accesscontrol.accessitems, core_accesscontrol.rolerights, core_accesscontrol.roleusers" );
             Insert( "users", 1, "alice" );
             Insert( "accessgroups", 999, "Root", 0 );
@@ -128,7 +122,7 @@ namespace Welririx.Core.IndexSearch.Tests
             var file = Path.Combine( Folder, "autocomplete.xml" );
             File.WriteAllText( file, "<AutoComplete Behavior='" + behavior + "' IndexFolder='" + indexFolder + "'><Components>" + components + "</Components></AutoComplete>" );
             CDBProvider provider;
-            ServerApplication.GetProvider( _provider, out provider ).Assert();
+            ServerApplication.GetProvider( Provider, out provider ).Assert();
             IAccessUser user;
             ServerApplication.NewUserComponent( provider, out user ).Assert();
             user.UserName = "alice";

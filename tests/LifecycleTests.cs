@@ -48,8 +48,7 @@ namespace Welririx.Core.IndexSearch.Tests
         [Fact]
         public void Refresh_builds_at_once_and_again_after_each_period()
         {
-            // The timer goes on after the test, so it gets a provider and connection of its own.
-            Host.Start( "Refresh" );
+            Host.Start();
             Host.Sites();
             var service = Host.Service( Host.ConfigManager( Host.Contact + Host.AccessItemNode.Replace( "MaxResults", "RefreshRate='0.001' MaxResults" ), "Refresh" ) );
 
