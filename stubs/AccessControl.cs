@@ -108,17 +108,12 @@ namespace Welririx.Core.AccessControl
 
         public object GetDataValue( string column )
         {
-            switch( column.ToUpperInvariant() )
+            // The callers read only the parent's key.
+            if( column.ToUpperInvariant() != "PARENTKEY" )
             {
-                case "GROUPKEY":
-                    return AccessGroupKey;
-                case "GROUPNAME":
-                    return AccessGroupName;
-                case "PARENTKEY":
-                    return _parentKey;
-                default:
-                    throw new ArgumentException( "Access groups have no column " + column + "." );
+                throw new ArgumentException( "The stand-in's access groups have no column " + column + "." );
             }
+            return _parentKey;
         }
 
         internal static List<IAccessGroup> ReadAll( CDBProvider provider )

@@ -40,9 +40,8 @@ namespace Welririx.Core
 
         public static Result GetProvider( string name, out CDBProvider provider )
         {
-            if( name == null || !_providers.TryGetValue( name, out provider ) )
+            if( !_providers.TryGetValue( name, out provider ) )
             {
-                provider = null;
                 return new Result( -1, ResultSeverity.Error, "No data provider is named " + name + "." );
             }
             return Result.Success;
