@@ -95,7 +95,7 @@ namespace Welririx.Core.IndexSearch
                 }
                 else
                 {
-                    var groups = _cachedGroups.Where( x => ( x.Value.AccessGroupParent.AccessGroupKey == parentGroupKey ) );
+                    var groups = _cachedGroups.Where( x => ( ( x.Value.AccessGroupParent != null ) && ( x.Value.AccessGroupParent.AccessGroupKey == parentGroupKey ) ) );
                     if( groups.Count() == 0 )
                     {
                         var list = ServerApplication.NewComponent<IAccessItemCollection>();
@@ -219,7 +219,8 @@ namespace Welririx.Core.IndexSearch
 
         /// <summary>
         /// Concatenates every row with a trailing space, e.g. rows "3 7 " and "9 " give "3 7  9  ".
-        /// An empty string means no user holds the right.
+        /// A NULL row, as an aggregate gives over no users, adds nothing, so an empty string means no
+        /// user holds the right.
         /// </summary>
         private string GetUserList( int accessId )
         {
@@ -234,7 +235,7 @@ namespace Welririx.Core.IndexSearch
                 {
                     do
                     {
-                        result = result + ( string )reader[0] + " ";
+                        result = result + ( reader.IsDBNull( 0 ) ? "" : ( string )reader[0] + " " );
                     } while( reader.Read() );
                 }
             }
@@ -252,7 +253,7 @@ namespace Welririx.Core.IndexSearch
 
         private int GetGroupKey( int parent, string name )
         {
-            var item = _cachedGroups.Where( x => ( ( x.Value.AccessGroupParent.AccessGroupKey == parent ) && ( x.Value.AccessGroupName == name ) ) ).FirstOrDefault();
+            var item = _cachedGroups.Where( x => ( ( x.Value.AccessGroupParent != null ) && ( x.Value.AccessGroupParent.AccessGroupKey == parent ) && ( x.Value.AccessGroupName == name ) ) ).FirstOrDefault();
 
             // With no match FirstOrDefault gives a default pair, so the key is 0.
             return item.Key;

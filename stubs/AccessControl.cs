@@ -103,7 +103,7 @@ namespace Welririx.Core.AccessControl
 
         public string AccessGroupName { get; private set; }
 
-        /// <summary>Never null: a parent that is not loaded holds only its key, as a null record does.</summary>
+        /// <summary>Null for a top group, whose parent is not loaded.</summary>
         public IAccessGroup AccessGroupParent { get; private set; }
 
         public object GetDataValue( string column )
@@ -123,7 +123,7 @@ namespace Welririx.Core.AccessControl
             foreach( var group in groups.Values )
             {
                 AccessGroup parent;
-                group.AccessGroupParent = groups.TryGetValue( group._parentKey, out parent ) ? parent : new AccessGroup( group._parentKey, null, 0 );
+                group.AccessGroupParent = groups.TryGetValue( group._parentKey, out parent ) ? parent : null;
             }
             return groups.Values.ToList<IAccessGroup>();
         }

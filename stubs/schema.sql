@@ -33,11 +33,11 @@ CREATE TABLE core_accesscontrol.roleusers (
 );
 
 -- The one-argument string_agg that AccessControlIndexBuilder's query calls on this provider: it
--- comma-joins the keys, and gives '' where there are none.
+-- comma-joins the keys, and gives NULL where there are none, as an aggregate over no rows does.
 CREATE FUNCTION core_accesscontrol.comma_join(text, integer) RETURNS text
-    LANGUAGE sql IMMUTABLE STRICT
-    AS $$ SELECT CASE WHEN $1 = '' THEN $2::text ELSE $1 || ',' || $2 END $$;
+    LANGUAGE sql IMMUTABLE
+    AS $$ SELECT CASE WHEN $1 IS NULL THEN $2::text ELSE $1 || ',' || $2 END $$;
 
 CREATE AGGREGATE public.string_agg(integer) (
-    SFUNC = core_accesscontrol.comma_join, STYPE = text, INITCOND = ''
+    SFUNC = core_accesscontrol.comma_join, STYPE = text
 );

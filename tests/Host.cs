@@ -86,7 +86,7 @@ namespace Welririx.Core.IndexSearch.Tests
         /// <summary>
         /// Writes bob and the groups Sites, Sites/North and Sites/South with their items: North
         /// holds Sales (alice and bob), Support and Customer Care (alice); South holds Sales and
-        /// Stock (bob).
+        /// Stock (bob), and Archive, which no user holds.
         /// </summary>
         public static void Sites()
         {
@@ -99,6 +99,7 @@ namespace Welririx.Core.IndexSearch.Tests
             Item( 4, "Sales", 1002, 2 );
             Item( 5, "Stock", 1002, 2 );
             Item( 6, "Customer Care", 1001, 1 );
+            Item( 8, "Archive", 1002 );
         }
 
         /// <summary>Writes an access item in the group, and a role of its own that grants it to the users.</summary>

@@ -62,7 +62,7 @@ namespace Welririx.Core.IndexSearch.Tests
             var results = service.Search( Host.Criteria( "Paths", "AccessPath=sites" ) );
 
             Assert.Equal( 2, results.Documents.Count() );
-            Assert.Equal( 5, results.TotalMatches );
+            Assert.Equal( 6, results.TotalMatches );
             Assert.False( results.IsCompleteList );
         }
     }
