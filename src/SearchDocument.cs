@@ -39,9 +39,9 @@ namespace Welririx.Core.IndexSearch {
 				return false;
 			if (ReferenceEquals(this, other))
 				return true;
-			// Only this instance's keys are checked. If `other` has every key plus extra ones with
-			// the same values, this returns true, but the comparison in the other direction
-			// returns false.
+			// With as many entries on each side, this instance's keys cover both.
+			if (other.Entries.Count != _entries.Count)
+				return false;
 			bool isEqual = true;
 			foreach (var item in _entries) {
 				if (other.Entries.ContainsKey(item.Key)) {

@@ -43,7 +43,8 @@ namespace Welririx.Core.IndexSearch.Tests
             documents.Add( Document( "held", "North", "Sales" ) );
             documents.Add( Document( "held with a space", "North", "Customer Care" ) );
             documents.Add( Document( "not held", "South", "Sales" ) );
-            documents.Add( Document( "expired", "North", "Sales", expiry: Day( -1 ) ) );
+            // An expired copy of "held": only its date tells the two apart.
+            documents.Add( Document( "held", "North", "Sales", expiry: Day( -1 ) ) );
             documents.Add( Document( "not yet effective", "North", "Support", effective: Day( 1 ) ) );
 
             var results = filters.Apply( Host.Criteria( "Contact", "Name=x", "UserKey=1" ), documents );
