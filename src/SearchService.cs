@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using Welririx.Core.ConfigurationNew.Derived.IndexSearch;
@@ -11,7 +12,7 @@ namespace Welririx.Core.IndexSearch {
 	public class SearchService {
 		private IConfigManager _configManager;
 
-		private Dictionary<string, IIndexManager> _managers = new Dictionary<string, IIndexManager>();
+		private IDictionary<string, IIndexManager> _managers = new ConcurrentDictionary<string, IIndexManager>();
 
 		/// <summary>
 		/// Stores the behavior that will be performed on the indexes.
@@ -108,8 +109,8 @@ namespace Welririx.Core.IndexSearch {
 					}
 				}
 			}
-			// This read is not locked, while another thread may be adding to the dictionary at the
-			// same time.
+			// This read is not locked; the concurrent dictionary lets it run while another thread
+			// adds to it.
 			return _managers[id];
 		}
 
