@@ -135,8 +135,12 @@ namespace Welririx.Core.IndexSearch {
 				var currentReader = _search.IndexReader;
 				var newReader = DirectoryReader.OpenIfChanged((DirectoryReader)currentReader);
 				// The searcher is rebuilt over the reopened reader so later searches see index
-				// changes made since it was opened. OpenIfChanged gives null when nothing changed.
+				// changes made since it was opened, and the replaced reader lets go of its files.
+				// OpenIfChanged gives null when nothing changed.
 				_search = new IndexSearcher(newReader ?? currentReader);
+				if (newReader != null) {
+					currentReader.Dispose();
+				}
 			}
 		}
 

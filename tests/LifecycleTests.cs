@@ -57,6 +57,21 @@ namespace Welririx.Core.IndexSearch.Tests
             Assert.True( Within( 10000, () => Finds( service, "Sites/North/Stock" ) ) );
         }
 
+        [Fact]
+        public void A_rebuild_lets_go_of_the_files_of_the_index_it_replaces()
+        {
+            Host.Start();
+            Host.Sites();
+            var service = Host.Service( Host.ConfigManager( Host.Contact + Host.AccessItemNode ) );
+            Assert.True( Finds( service, "Sites/North/Sales" ) );
+
+            service.GetManager( "Welririx.Core.AccessItem" ).Create();
+
+            Assert.True( Finds( service, "Sites/North/Sales" ) );
+            var mapped = File.ReadAllLines( "/proc/self/maps" );
+            Assert.DoesNotContain( mapped, x => x.Contains( Host.Folder ) && x.EndsWith( "(deleted)" ) );
+        }
+
         [Theory]
         [InlineData( false )]
         [InlineData( true )]
