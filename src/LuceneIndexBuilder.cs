@@ -61,14 +61,22 @@ namespace Welririx.Core.IndexSearch {
 				if (_collection == null) {
 					var user = this.GetUser();
 					user.GetProvider().OpenConnection();
-					_collection = (IComponentCollection)ServerApplication.NewComponent(moniker + "Collection", user);
-					// Each page holds at most BatchSize records.
-					_collection.MaxRecords = BatchSize;
-					_collection.BatchFlags = ComponentBatchFlags.None;
-					// An unlicensed collection is never loaded or paged, and it produces an empty
-					// batch.
-					if (_collection.IsLicensed) {
-						_collection.Load(false).Assert();
+					try {
+						_collection = (IComponentCollection)ServerApplication.NewComponent(moniker + "Collection", user);
+						// Each page holds at most BatchSize records.
+						_collection.MaxRecords = BatchSize;
+						_collection.BatchFlags = ComponentBatchFlags.None;
+						// An unlicensed collection is never loaded or paged, and it produces an empty
+						// batch.
+						if (_collection.IsLicensed) {
+							_collection.Load(false).Assert();
+						}
+					} catch {
+						// A collection that could not be made or loaded goes with its connection, so
+						// the next build starts afresh.
+						user.GetProvider().CloseConnection();
+						_collection = null;
+						throw;
 					}
 				} else if (_collection.IsLicensed) {
 					_collection.PageNext();
