@@ -17,7 +17,7 @@ namespace Welririx.Core.IndexSearch.Tests
         private static bool Within( int milliseconds, Func<bool> condition )
         {
             var watch = Stopwatch.StartNew();
-            while( !condition() )
+            while( !Holds( condition ) )
             {
                 if( watch.ElapsedMilliseconds > milliseconds )
                 {
@@ -26,6 +26,19 @@ namespace Welririx.Core.IndexSearch.Tests
                 Thread.Sleep( 100 );
             }
             return true;
+        }
+
+        /// <summary>A search that meets the first build half written fails; Lucene 4.8 writes no pending commit file.</summary>
+        private static bool Holds( Func<bool> condition )
+        {
+            try
+            {
+                return condition();
+            }
+            catch( IOException )
+            {
+                return false;
+            }
         }
 
         [Fact]
