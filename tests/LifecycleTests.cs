@@ -28,7 +28,10 @@ namespace Welririx.Core.IndexSearch.Tests
             return true;
         }
 
-        /// <summary>A search that meets the first build half written fails; Lucene 4.8 writes no pending commit file.</summary>
+        /// <summary>
+        /// A search that meets the first build half written fails, as Lucene 4.8 writes no pending
+        /// commit file; it counts as not yet.
+        /// </summary>
         private static bool Holds( Func<bool> condition )
         {
             try
