@@ -45,7 +45,7 @@ namespace Welririx.Core.IndexSearch
             
             foreach( var input in criteria.InputValues )
             {
-                ( ( ICollection<KeyValuePair<string, string>> )innerCriteria.InputValues ).Add( input );
+                innerCriteria.InputValues.Add( input );
             }
 
             innerCriteria.InputValues.Add( "AccessPath", accessPath );
@@ -59,10 +59,8 @@ namespace Welririx.Core.IndexSearch
                 }
 
                 innerCriteria.InputValues["AccessPath"] = path.Replace( " ", "+" );
-                // Despite its name, true means the lookup found nothing and the document should be
-                // dropped.
-                var found = ( _manager.Search( innerCriteria ).Documents.Count() == 0 );
-                if( found )
+                var missing = ( _manager.Search( innerCriteria ).Documents.Count() == 0 );
+                if( missing )
                 {
                     removeDocuments.Add( document );
                 }
