@@ -281,17 +281,17 @@ namespace Welririx.Core.IndexSearch {
 		/// (ex) InsectoInfoOpenDate:("08" AND "18" AND "2012~ )^4
 		/// </summary>
 		/// <param name="term">The term.</param>
-		/// <param name="phase">The phase.</param>
+		/// <param name="phrase">The phrase.</param>
 		/// <param name="modifier">The modifier.</param>
 		/// <param name="replaceWildcardModifier">if set to <c>true</c> [replace wildcard modifier].</param>
 		/// <param name="replacedModifier">The replaced modifier.</param>
 		/// <param name="lastTermReplaced">if set to <c>true</c> [last term].</param>
 		/// <returns></returns>
-		private string GetPhraseQuery(string term, string phase, string modifier, bool replaceWildcardModifier, string replacedModifier, bool lastTermReplaced) {
+		private string GetPhraseQuery(string term, string phrase, string modifier, bool replaceWildcardModifier, string replacedModifier, bool lastTermReplaced) {
 			//If the value has a wildcard then we need to create a query in terms of values
 			//(ex.  NUMBER:(1 AND 2) This will look for values containing both 1 and 2; we need to pick up the wildcard.
 
-			string[] values = phase.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			string[] values = phrase.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			var searchItems = new List<string>();
 
 			//Start by initializing wild-card-search to what the user orinally put in.
@@ -333,7 +333,7 @@ namespace Welririx.Core.IndexSearch {
 				}
 				// The template text is looked up by the original modifier, while `modifier` may be
 				// rewritten below. Mixing them up would leave the placeholder unreplaced.
-				var currentValue = modifier;
+				var originalModifier = modifier;
 				//if we are doing a wild-card search using fuzzy logic then we need to replace
 				//(ex) 'LastName: ABC* DEF*' being 'LastName: ABC~ DEF~'
 				if (replaceWildcardModifier) {
@@ -347,14 +347,14 @@ namespace Welririx.Core.IndexSearch {
 				//If it is a phrase (has spaces in it) and it has a modifier (wildcard or fuzzy)
 				//then we need to tokenize the values.
 				if (val.Contains(" ") && !(string.IsNullOrEmpty(modifier)) && !proximity) {
-					term = GetPhraseQuery(values.Key, val, currentValue, replaceWildcardModifier, modifier, lastTermReplaced);
+					term = GetPhraseQuery(values.Key, val, originalModifier, replaceWildcardModifier, modifier, lastTermReplaced);
 				} else {
 					//Just the term search
 					term = GetSingleTermQuery(values.Key, val, modifier);
 				}
 				// A value key that does not occur in the template changes nothing. A placeholder
 				// with no input value stays in the query text as-is.
-				query = query.Replace("{" + values.Key + "}" + currentValue, term);
+				query = query.Replace("{" + values.Key + "}" + originalModifier, term);
 			}
 
 			return query;
