@@ -34,20 +34,20 @@ namespace Welririx.Core.IndexSearch
                 // A missing or unparsable date stays MinValue when TryParse fails. MinValue counts
                 // as no limit for both dates.
                 DateTime expiredDate = DateTime.MaxValue;
-                DateTime EffectiveDate = DateTime.MinValue;
+                DateTime effectiveDate = DateTime.MinValue;
                 if( document.Entries.ContainsKey( _expiredProperty ) )
                 {
                     DateTime.TryParse( document.Entries[_expiredProperty], out expiredDate );
                 }
                 if( document.Entries.ContainsKey( _effectiveProperty ) )
                 {
-                    DateTime.TryParse( document.Entries[_effectiveProperty], out EffectiveDate );
+                    DateTime.TryParse( document.Entries[_effectiveProperty], out effectiveDate );
                 }
 
                 // Compares against today's date, so a document expiring today stays valid through
                 // the whole day.
                 var valid = ( ( expiredDate >= DateTime.Now.Date ) || ( expiredDate == DateTime.MinValue ) ) 
-                    && ( ( EffectiveDate <= DateTime.Now.Date ) || ( EffectiveDate == DateTime.MinValue ) );
+                    && ( ( effectiveDate <= DateTime.Now.Date ) || ( effectiveDate == DateTime.MinValue ) );
 
                 if( !valid )
                 {

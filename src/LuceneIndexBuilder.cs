@@ -91,10 +91,10 @@ namespace Welririx.Core.IndexSearch {
 							continue;
 						SearchDocument document = new SearchDocument();
 						//Create the document
-						foreach (string index1 in indexes) {
+						foreach (string indexName in indexes) {
 							// Every configured index name becomes an entry key. A property that
 							// returns null throws here and fails the batch.
-							document.Entries.Add(index1, component.GetProperty(index1).ToString());
+							document.Entries.Add(indexName, component.GetProperty(indexName).ToString());
 						}
 
 						results.Add(document);
