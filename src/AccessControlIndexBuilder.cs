@@ -172,13 +172,13 @@ namespace Welririx.Core.IndexSearch
         /// connection exist only while this call runs; the finally block clears both even when
         /// loading fails.
         /// </summary>
-        public bool CreateNextBatch( out SearchDocuments document )
+        public bool CreateNextBatch( out SearchDocuments results )
         {
             var user = GetUser();
             _provider = user.GetProvider();
             _provider.OpenConnection();
 
-            document = new SearchDocuments();
+            results = new SearchDocuments();
 
             try
             {
@@ -201,7 +201,7 @@ namespace Welririx.Core.IndexSearch
                             var documents = GetAccessDoc( filter, variables );
                             foreach( var doc in documents )
                             {
-                                document.Add( doc );
+                                results.Add( doc );
                             }
                         }
                     }
@@ -225,11 +225,10 @@ namespace Welririx.Core.IndexSearch
         private string GetUserList( int accessId )
         {
             IDataReader reader = null;
-            var SQL = GetUsersSQL( accessId );
             var result = "";
             try
             {
-                DataServices.ExecSQL( _provider, SQL, ref reader ).Assert();
+                DataServices.ExecSQL( _provider, GetUsersSQL( accessId ), ref reader ).Assert();
 
                 if( reader.Read() )
                 {
@@ -271,7 +270,6 @@ namespace Welririx.Core.IndexSearch
 
                 if( parentKey > 999 )
                 {
-                    var parent = _cachedGroups[parentKey];
                     path = GetAccessPath( parentKey ) + "/" + group.AccessGroupName;
                 }
             }
